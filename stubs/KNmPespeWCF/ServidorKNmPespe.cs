@@ -20,7 +20,7 @@ namespace KNmPespeWCF
         {
             proveedores = nombresProveedores;
             ServiceHost host = new ServiceHost(typeof(ServidorKNmPespe));
-            host.AddServiceEndpoint(typeof(IKNmPespeWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            host.AddServiceEndpoint(typeof(IKNmPespeWCF), new NetTcpBinding(SecurityMode.Transport), direccion);
             host.Open();
             return host;
         }
