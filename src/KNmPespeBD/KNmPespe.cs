@@ -401,10 +401,10 @@ namespace KNmPespeBD
         {
             try
             {
-                object[] pArrPrograma2 = (object[])pArrPrograma;
+                object[] ostrArrPrograma = (object[])pArrPrograma;
                 object[] ostrDataOUT;
 
-                com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out ostrDataOUT);
+                com.BuscarPathProgramaArreglo(ostrArrPrograma, pStParams, pStTipUsua, pStCodUsua, out ostrDataOUT);
 
                 pDataOUT = ostrDataOUT;
             }
