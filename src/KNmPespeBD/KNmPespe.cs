@@ -432,9 +432,7 @@ namespace KNmPespeBD
             {
                 object[] ostrDataIN = (object[])pDataIN;
 
-                int iValue = com.GenerarRMT(ostrDataIN);
-
-                return iValue;
+                return com.GenerarRMT(ostrDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
